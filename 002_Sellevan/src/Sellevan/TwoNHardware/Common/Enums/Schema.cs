@@ -1,0 +1,8 @@
+namespace Sellevan.TwoNHardware.Common.Enums
+{
+    public enum Schema
+    {
+        Http,
+        Https
+    }
+}

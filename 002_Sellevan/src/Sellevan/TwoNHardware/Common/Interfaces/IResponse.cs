@@ -1,0 +1,7 @@
+namespace Sellevan.TwoNHardware.Common.Interfaces
+{
+    public interface IResponse
+    {
+        bool Success { get; }
+    }
+}

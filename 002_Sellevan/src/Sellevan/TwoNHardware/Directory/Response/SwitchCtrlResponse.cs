@@ -1,0 +1,18 @@
+using Sellevan.TwoNHardware.Common.Interfaces;
+
+namespace Sellevan.TwoNHardware.Directory.Response
+{
+    public class SwitchCtrlResponse : IResponse
+    {
+        private readonly string _response;
+
+        public SwitchCtrlResponse(string response)
+        {
+            _response = response;
+        }
+
+        public string Response => _response;
+
+        public bool Success => true;
+    }
+}

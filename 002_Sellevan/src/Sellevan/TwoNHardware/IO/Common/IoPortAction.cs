@@ -1,0 +1,8 @@
+namespace Sellevan.TwoNHardware.IO.Common
+{
+    public enum IoPortAction
+    {
+        On,
+        Off
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.IO.Common
+{
+    public enum IoPortType
+    {
+        Unknown,
+        Input,
+        Output
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using WelvoLio;
+using Sellevan.Logging.Abstractions;
+using Sellevan.TwoNHardware.Common.Interfaces;
+using Sellevan.TwoNHardware.IO.Common;
+using Sellevan.TwoNHardware.IO.Interface;
+using Sellevan.TwoNHardware.IO.Json;
+using Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson;
+using Sellevan.TwoNHardware.IO.Response;
+using Sellevan.TwoNHardware.IO.Response.Entity;
+using Newtonsoft.Json;
+
+namespace Sellevan.TwoNHardware.IO
+{
+    public class IoService : IIoService
+    {
+
+        private readonly ILog log;
+        private IHttpClient httpClient;
+
+        public IoService(IHttpClient httpClient, ILog log)
+        {
+            this.log = log;
+            HttpClient = httpClient;
+        }
+
+        public IHttpClient HttpClient
+        {
+            get => httpClient;
+            set => httpClient = value;
+        }
+
+        public async Task<IResponse> Status(string port = null)
+        {
+            try
+            {
+                string query = QueryBuilder.BuildOptionalQuery(port);
+
+                var httpResponse = await HttpClient.GetAsync(
+                    new Uri(query, UriKind.Relative));
+
+                var response = JsonConvert.DeserializeObject<IoStatusResponseJson>(httpResponse);
+
+                if (response.Success)
+                {
+                    var ports = new List<IoPortStatusEntity>();
+
+                    response.Result.Ports.ForEach(a => ports.Add(new IoPortStatusEntity()
+                    {
+                        Name = a.Name,
+                        State = a.State == 1
+                    }));
+
+                    return new IoStatusResponse(ports);
+
+                }
+                else
+                {
+                    return ResponseParser.ParseEnum(httpResponse);
+                }
+            }
+            catch (System.Exception e)
+            {
+                log.Exception(e, $"");
+                throw;
+            }
+        }
+    }
+}

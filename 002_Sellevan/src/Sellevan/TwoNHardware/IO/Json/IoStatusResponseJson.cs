@@ -1,0 +1,13 @@
+using Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson;
+using Newtonsoft.Json;
+
+namespace Sellevan.TwoNHardware.IO.Json
+{
+    internal class IoStatusResponseJson
+    {
+        public bool Success { get; set; }
+
+        public Result Result { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sellevan.TwoNHardware.Logging.Common
+{
+    public enum LoggingServiceFunction
+    {
+        Caps,
+        Subscribe,
+        Unsubscribe,
+        Pull
+    }
+}

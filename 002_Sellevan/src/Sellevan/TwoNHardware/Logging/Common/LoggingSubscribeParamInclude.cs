@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.Logging.Common
+{
+    public enum LoggingSubscribeParamInclude
+    {
+        New,
+        All,
+        Time
+    }
+}

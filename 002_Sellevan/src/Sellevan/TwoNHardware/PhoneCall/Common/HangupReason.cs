@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.PhoneCall.Common
+{
+    public enum HangupReason
+    {
+        Normal,
+        Rejected,
+        Busy
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.PhoneCall.Common
+{
+    public enum SessionDirection
+    {
+        Unknown,
+        Incoming,
+        Outgoing
+    }
+}

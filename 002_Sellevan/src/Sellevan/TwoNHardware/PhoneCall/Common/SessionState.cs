@@ -1,0 +1,10 @@
+namespace Sellevan.TwoNHardware.PhoneCall.Common
+{
+    public enum SessionState
+    {
+        Unknown,
+        Connecting,
+        Ringing,
+        Connected
+    }
+}

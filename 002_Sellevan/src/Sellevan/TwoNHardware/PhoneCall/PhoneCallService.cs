@@ -1,0 +1,137 @@
+using System;
+using System.Threading.Tasks;
+using Sellevan.Logging.Abstractions;
+using Sellevan.TwoNHardware.Common.Interfaces;
+using Sellevan.TwoNHardware.PhoneCall.Common;
+using Sellevan.TwoNHardware.PhoneCall.Interface;
+using Sellevan.TwoNHardware.PhoneCall.Json;
+using Newtonsoft.Json;
+using WelvoLio;
+
+namespace Sellevan.TwoNHardware.PhoneCall;
+
+public class PhoneCallService : IPhoneCallService, IService
+{
+    private readonly ILog _logger;
+    private IHttpClient _client;
+
+    public PhoneCallService(IHttpClient client, ILog log)
+    {
+        _logger = log;
+        HttpClient = client;
+    }
+
+    public IHttpClient HttpClient
+    {
+        get => _client;
+        set => _client = value;
+    }
+
+    public Task<IResponse> PhoneStatus(uint? account = null)
+    {
+        throw new NotImplementedException();
+    }
+
+    public Task<IResponse> CallStatus(uint? session = null)
+    {
+        throw new NotImplementedException();
+    }
+
+    public async Task<IResponse> CallDial(string number)
+    {
+        try
+        {
+            string query = UintQueryBuilder.AppendText(number);
+            // Выполняем запрос
+            string response = await HttpClient.GetAsync(
+                    new Uri(query, UriKind.Relative))
+                .ConfigureAwait(false);
+            // Десериализуем
+            var callDialResponse =
+                JsonConvert.DeserializeObject<CallDialResponseJson>(response);
+
+            if (!callDialResponse.Success)
+            {
+                return ResponseParser.ParseEnum(response);
+            }
+
+            IResponse response1 =
+                new Response.CallDialResponse(session: callDialResponse.Result.Session);
+            return response1;
+        }
+        catch (Exception e)
+        {
+            _logger.Exception(e, StringDecryptor.Decrypt(""));
+            throw;
+        }
+    }
+
+    public Task<IResponse> CallAnswer(uint session)
+    {
+        throw new NotImplementedException();
+    }
+
+    public async Task<IResponse> CallHangup(uint session,
+        HangupReason reason = HangupReason.Normal)
+    {
+        try
+        {
+            string query = UintQueryBuilder.AppendHangupReason(session, reason);
+            // Выполняем запрос
+            string response = await HttpClient.GetAsync(
+                    new Uri(query, UriKind.Relative))
+                .ConfigureAwait(false);
+            // Десериализуем
+            var callHangupResponse =
+                JsonConvert.DeserializeObject<CallHangupResponseJson>(response);
+
+            if (!callHangupResponse.Success)
+            {
+                return ResponseParser.ParseEnum(response);
+            }
+
+            IResponse response1 = new Response.CallHangupResponse();
+            return response1;
+        }
+        catch (Exception e)
+        {
+            _logger.Exception(e, StringDecryptor.Decrypt(""));
+            throw;
+        }
+    }
+
+    public async Task<IResponse> CallsEndAllActive(HangupReason reason = HangupReason.Normal)
+    {
+        try
+        {
+            string query = UintQueryBuilder.BuildEmptyQuery();
+            // Выполняем запрос
+            string response = await HttpClient.GetAsync(new Uri(query, UriKind.Relative))
+                .ConfigureAwait(false);
+
+            // Десериализуем
+            var callStatusResponse =
+                JsonConvert.DeserializeObject<CallStatusResponseJson>(response);
+            var i = 0;
+            foreach (var session in callStatusResponse.Result.Sessions)
+            {
+                await CallHangup(session.Id, reason).ConfigureAwait(false);
+                i++;
+            }
+
+
+            if (callStatusResponse.Result.Sessions.Count != i)
+            {
+                return ResponseParser.ParseEnum(response);
+            }
+
+            IResponse response1 = new Response.CallHangupResponse();
+            return response1;
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine(e);
+            throw;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.Switch.Common
+{
+    public enum SwitchAction
+    {
+        On,
+        Off,
+        Trigger
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sellevan.TwoNHardware.Switch.Common
+{
+    public enum SwitchType
+    {
+        Unknown,
+        Normal,
+        Security
+    }
+}

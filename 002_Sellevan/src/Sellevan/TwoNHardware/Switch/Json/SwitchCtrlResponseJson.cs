@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace Sellevan.TwoNHardware.Switch.Json;
+
+internal class SwitchCtrlResponseJson
+{
+    public bool Success { set; get; }
+}
