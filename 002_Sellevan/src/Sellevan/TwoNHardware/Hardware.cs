@@ -13,7 +13,6 @@ using Sellevan.TwoNHardware.Common.Error;
 using Sellevan.TwoNHardware.Common.Implementation;
 using Sellevan.TwoNHardware.Common.Interfaces;
 using Sellevan.TwoNHardware.Directory;
-using Sellevan.TwoNHardware.Directory.Common;
 using Sellevan.TwoNHardware.Directory.Interface;
 using Sellevan.TwoNHardware.Directory.Response;
 using Sellevan.TwoNHardware.IO;

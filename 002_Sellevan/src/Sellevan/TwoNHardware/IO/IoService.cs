@@ -68,5 +68,20 @@ namespace Sellevan.TwoNHardware.IO
                 throw;
             }
         }
+
+        public Task<IResponse> Caps(string port = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public async Task<IResponse> Ctrl(string port, IoPortAction action, string response)
+        {
+            var result = await HttpClient.GetAsync(
+                new Uri(QueryBuilder.BuildIoPortQuery(port, action, response), UriKind.Relative));
+
+            var payload = JsonConvert.DeserializeObject<Switch.Json.SwitchCtrlResponseJson>(result);
+
+            return payload.Success ? new Switch.Response.SwitchCtrlResponse(response) : ResponseParser.ParseEnum(result);
+        }
     }
 }

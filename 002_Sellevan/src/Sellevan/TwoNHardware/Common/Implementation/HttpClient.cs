@@ -147,7 +147,7 @@ namespace Sellevan.TwoNHardware.Common.Implementation
         {
             _client?.Dispose();
 
-            _baseAddress = _httpClientConfiguration.Schema == Schema.HTTP
+            _baseAddress = _httpClientConfiguration.Schema == Common.Enums.Schema.Http
                 ? new Uri(string.Format(NonLocalizedStrings.HTTP_HOST_BASE_ADDRESS,
                     _httpClientConfiguration.Address))
                 : new Uri(string.Format(NonLocalizedStrings.HTTPS_HOST_BASE_ADDRESS,
