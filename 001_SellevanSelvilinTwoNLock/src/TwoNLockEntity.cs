@@ -1329,7 +1329,8 @@ namespace Sellevan.Selvilin.TwoNLock
                 Sellevan.TwoNHardware.Logging.Common.LoggingEventName.UnauthorizedDoorOpen,
                 Sellevan.TwoNHardware.Logging.Common.LoggingEventName.DoorOpenTooLong,
                 Sellevan.TwoNHardware.Logging.Common.LoggingEventName.InputChanged,
-                Sellevan.TwoNHardware.Logging.Common.LoggingEventName.OutputChanged
+                Sellevan.TwoNHardware.Logging.Common.LoggingEventName.OutputChanged,
+                Sellevan.TwoNHardware.Logging.Common.LoggingEventName.SwitchStateChanged
             };
 
             _twoNDevice = new Hardware(

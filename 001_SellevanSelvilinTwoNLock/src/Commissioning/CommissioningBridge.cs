@@ -175,11 +175,11 @@ namespace Sellevan.Selvilin.TwoNLock.Commissioning
             // Null means the access event has no lock event to log.
             switch (eventType)
             {
-                case AccessEventType.GrantedByCode: return LockEventType.Unlocked;
-                case AccessEventType.GrantedByCard: return LockEventType.UnlockedFromKeypad;
-                case AccessEventType.GrantedManually: return LockEventType.UnlockedManually;
-                case AccessEventType.GrantedRemotely: return LockEventType.UnlockedRemotely;
-                case AccessEventType.GrantedBySchedule: return LockEventType.UnlockedBySchedule;
+                case AccessEventType.Unlocked: return LockEventType.Unlocked;
+                case AccessEventType.UnlockedFromKeypad: return LockEventType.UnlockedFromKeypad;
+                case AccessEventType.UnlockedManually: return LockEventType.UnlockedManually;
+                case AccessEventType.UnlockedRemotely: return LockEventType.UnlockedRemotely;
+                case AccessEventType.UnlockedBySchedule: return LockEventType.UnlockedBySchedule;
                 default: return null;
             }
         }

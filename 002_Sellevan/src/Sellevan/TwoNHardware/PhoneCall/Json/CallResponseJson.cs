@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Sellevan.TwoNHardware.PhoneCall.Json;
 
@@ -33,5 +34,6 @@ internal class CallStatusResult
 
 internal class CallStatusSession
 {
+    [JsonProperty(propertyName: "session")]
     public uint Id { get; set; }
 }
