@@ -65,28 +65,17 @@ namespace Crestron.DeviceDrivers.SDK
 
     public class DriverImplementationResources
     {
-        private DriverImplementationResources(Assembly assembly)
-        {
-            Assembly = assembly;
-        }
-
-        /// <summary>The driver assembly, which holds the embedded driver definition.</summary>
-        public Assembly Assembly { get; }
-
         public static DriverImplementationResources FromCreationArgs(DriverControllerCreationArgs args, Type entryPointType)
-            => new DriverImplementationResources(entryPointType.Assembly);
+            => new DriverImplementationResources();
     }
 
     public class ConfigurableDriverEntity
     {
         public ConfigurableDriverEntity(string controllerId, ReflectedAttributeDriverEntity entity, DataDrivenConfigurationController configurationController)
         {
-            ControllerId = controllerId;
             Entity = entity;
             ConfigurationController = configurationController;
         }
-
-        public string ControllerId { get; }
 
         public ReflectedAttributeDriverEntity Entity { get; }
 
@@ -149,15 +138,8 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
 
     public sealed class DataDrivenConfigurationControllerArgs
     {
-        private DataDrivenConfigurationControllerArgs(string rootEntityId)
-        {
-            RootEntityId = rootEntityId;
-        }
-
-        public string RootEntityId { get; }
-
         public static DataDrivenConfigurationControllerArgs FromResources(DriverControllerCreationArgs args, DriverImplementationResources resources, string rootEntityId)
-            => new DataDrivenConfigurationControllerArgs(rootEntityId);
+            => new DataDrivenConfigurationControllerArgs();
     }
 
     public abstract class DataDrivenConfigurationController
@@ -202,12 +184,9 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         public ConfigurationItemErrors(IDictionary<string, string> itemErrors, string stepError)
         {
             ItemErrors = itemErrors;
-            StepError = stepError;
         }
 
         public IDictionary<string, string> ItemErrors { get; }
-
-        public string StepError { get; }
     }
 }
 
