@@ -148,14 +148,13 @@ namespace TwoNDevice
                 case "/api/switch/caps":
                     return Ok(new JObject { ["switches"] = new JArray(_switches.Select(s => new JObject { ["switch"] = s["switch"], ["enabled"] = s["enabled"], ["mode"] = s["mode"], ["switchOnDuration"] = s["switchOnDuration"] })) });
                 case "/api/log/caps":
-                    return Ok(new JObject { ["events"] = new JArray("CodeEntered", "CardEntered", "SwitchStateChanged", "OutputChanged", "DoorOpenTooLong", "UnauthorizedDoorOpen") });
+                    return Ok(new JObject { ["events"] = new JArray("CodeEntered", "CardEntered", "SwitchStateChanged", "DoorOpenTooLong", "UnauthorizedDoorOpen") });
             }
             // The rest is told apart by its method, parameters and body, wherever it arrives.
             if (method == "PUT") return ChangeDirectory(JObject.Parse(body));
             if (method == "POST") return QueryDirectory(string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body));
             if (query.ContainsKey("include")) return Subscribe(query["filter"]);
             if (query.ContainsKey("id")) return Pull(uint.Parse(query["id"]));
-            if (query.ContainsKey("action") && query.ContainsKey("port")) return ControlPort(query["port"], query["action"]);
             if (query.ContainsKey("action")) return ControlSwitch(int.Parse(query["switch"]), query["action"]);
             if (query.ContainsKey("session")) return Hangup(uint.Parse(query["session"]));
             if (query.ContainsKey("number")) return Dial(query["number"]);
@@ -192,15 +191,6 @@ namespace TwoNDevice
             {
                 Task.Delay(TimeSpan.FromSeconds(duration)).ContinueWith(_ => { lock (_lock) SetSwitch(number, false); });
             }
-        }
-
-        private JObject ControlPort(string name, string action)
-        {
-            JObject port = _ports.FirstOrDefault(p => (string)p["port"] == name);
-            if (port == null) return Error(12, "port", "invalid parameter value");
-            port["state"] = action == "off" ? 0 : 1;
-            Log("OutputChanged", new JObject { ["port"] = name, ["state"] = action != "off" });
-            return new JObject { ["success"] = true };
         }
 
         private JObject Subscribe(string filter)
