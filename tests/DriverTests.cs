@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Sellevan.Crestron.Cws;
@@ -201,6 +202,24 @@ namespace Sellevan.Tests
                 rejected.Checks.Select(c => c.Status));
             Assert.Equal(CheckStatus.Fail, unreachable.Checks[0].Status);
             Assert.Equal(5, unreachable.Checks.Count(c => c.Status == CheckStatus.Skip));
+            Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
+        }
+
+        [Fact]
+        public void A_weekly_window_is_pushed_from_an_interval_that_opens_days_later()
+        {
+            using var host = new DriverHost();
+            DateTimeOffset opens = DateTimeOffset.UtcNow.AddDays(3);
+            var schedule = new EntryUserManagementSchedule(EntryUserManagementAccessType.WeeklyWithDuration,
+                new EntryUserManagementWeeklyAccessTime(Enum.GetValues<DayOfWeek>(), 540, 600),
+                new EntryUserManagementTimeInterval(opens.ToString("yyyy-MM-ddTHH:mm:ssZ"), opens.AddDays(7).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+
+            // What add, modify and the weekly roll push, run from behind the licence check.
+            var access = (Access)typeof(TwoNLockEntity).GetMethod("BuildAccess", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(host.Entity, new object[] { "2468", null, schedule });
+
+            Assert.InRange(access.ValidFrom.Value, opens.ToUnixTimeSeconds(), opens.AddDays(1).ToUnixTimeSeconds());
+            Assert.InRange(access.ValidTo.Value - access.ValidFrom.Value, 1, 3600);
         }
 
         [Fact]

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using Sellevan.Selvilin.TwoNLock.Licensing;
 using Sellevan.TwoNHardware;
+using Sellevan.TwoNHardware.Common.Enums;
+using Sellevan.TwoNHardware.Common.Implementation;
 using Sellevan.TwoNHardware.IO.Response;
+using Sellevan.TwoNHardware.Logging;
 using Sellevan.TwoNHardware.Logging.Common;
 using Sellevan.TwoNHardware.Logging.Response.Entity;
 using TwoNDevice;
@@ -42,6 +46,10 @@ namespace Sellevan.Tests
 
             hardware.SwitchClose(2).Wait();
             Assert.False(hardware.GetSwitchState(2).Result.Switches.Single(s => s.Id == 2).Active);
+
+            hardware.SetHardwareConfiguration(new HardwareConfiguration { Ip = _device.Address, Username = "admin", Password = "2n-secret" });
+            hardware.SwitchOpen(2).Wait();
+            Assert.True(_device.SwitchActive(2));
         }
 
         [Fact]
@@ -86,6 +94,27 @@ namespace Sellevan.Tests
             Assert.True(valid.Valid);
             Assert.False(Assert.IsType<LoggingEventEntity.CodeEntered>(second).Valid);
             Assert.False(received.TryTake(out _, 3000));
+
+            var logging = new LoggingService(new Sellevan.TwoNHardware.Common.Implementation.HttpClient(new HttpClientConfiguration
+            {
+                Address = IPAddress.Parse(_device.Address), Schema = Schema.Https, Timeout = 15, NetworkCredential = new NetworkCredential("admin", "2n-secret")
+            }), new CrestronConsoleLog());
+            Assert.True(logging.Unsubscribe(1).Result.Success);
+        }
+
+        [Fact]
+        public void Monitoring_cancelled_and_begun_again_runs_a_single_fetch_loop()
+        {
+            Hardware hardware = Connect(LoggingEventName.CodeEntered);
+            DeviceUnderTest.WaitFor(() => _device.Pulls > 0);
+
+            hardware.CancelMonitoring();
+            hardware.BeginMonitoring();
+            Thread.Sleep(3000);
+            int before = _device.Pulls;
+            Thread.Sleep(10000);
+
+            Assert.InRange(_device.Pulls - before, 1, 5);
         }
 
         [Fact]

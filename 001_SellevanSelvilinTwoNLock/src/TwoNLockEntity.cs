@@ -727,6 +727,14 @@ namespace Sellevan.Selvilin.TwoNLock
             {
                 long? validFrom = ToUnix(schedule.TimeInterval.StartTime);
                 long? validTo = ToUnix(schedule.TimeInterval.StopTime);
+                // An interval that opens after this window has ended starts with the first window
+                // still open when the interval opens.
+                if (validFrom.HasValue && endUnix <= validFrom.Value &&
+                    TryGetWeeklyWindow(schedule.WeeklyAccessSchedule, DateTimeOffset.FromUnixTimeSeconds(validFrom.Value).LocalDateTime, out start, out end))
+                {
+                    startUnix = ToUnixSeconds(start);
+                    endUnix = ToUnixSeconds(end);
+                }
                 // Clamps the weekly window into the absolute interval. Example: window 09:00-17:00
                 // with an interval start at 12:00 is pushed as 12:00-17:00. With an interval stop
                 // at 10:00 it becomes 09:00-10:00.

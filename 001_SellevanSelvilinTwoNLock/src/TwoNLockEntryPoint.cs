@@ -182,6 +182,7 @@ namespace Sellevan.Selvilin.TwoNLock
         private readonly string _filePath;
         private readonly object _lock = new object();
         private Dictionary<string, PersistedSchedule> _schedules = new Dictionary<string, PersistedSchedule>();
+        private bool _loadFailed;
 
         public ScheduleStore(string productId)
         {
@@ -192,8 +193,8 @@ namespace Sellevan.Selvilin.TwoNLock
                 : "/user/Data/ThirdParty/SELLEVAN/" + productId;
 
             _filePath = Path.Combine(dir, "schedules.json");
-            // Any failure here, including malformed JSON in Load, is only logged. The store then
-            // starts empty, and the next Save rewrites the file with only the entries added since.
+            // Any failure here, including malformed JSON in Load, is logged. The store then starts
+            // empty and keeps its changes in memory only, so the unread file is not overwritten.
             try
             {
                 if (!Directory.Exists(dir))
@@ -205,6 +206,7 @@ namespace Sellevan.Selvilin.TwoNLock
             catch (Exception ex)
             {
                 CrestronConsole.PrintLine("[2NLock] Schedule store init failed: " + ex.Message);
+                _loadFailed = true;
             }
         }
 
@@ -292,6 +294,10 @@ namespace Sellevan.Selvilin.TwoNLock
 
         private void Save()
         {
+            if (_loadFailed)
+            {
+                return;
+            }
             try
             {
                 // A failed write is only logged, so memory and file disagree until the next

@@ -37,6 +37,7 @@ namespace TwoNDevice
         private WebApplication _app;
         private long _timestamp;
         private uint _nextEventId = 1, _nextSubscriptionId = 1, _nextSessionId = 1;
+        private int _pulls;
 
         public Device(string seedFile, string address = "127.0.0.1")
         {
@@ -56,6 +57,9 @@ namespace TwoNDevice
         public IReadOnlyList<JObject> Users { get { lock (_lock) return _users.Where(u => u.Value<bool?>("deleted") != true).Select(u => (JObject)u.DeepClone()).ToList(); } }
 
         public int Subscriptions { get { lock (_lock) return _subscriptions.Count; } }
+
+        /// <summary>Log pulls answered so far.</summary>
+        public int Pulls { get { lock (_lock) return _pulls; } }
 
         public IReadOnlyList<uint> Sessions { get { lock (_lock) return _sessions.ToList(); } }
 
@@ -204,6 +208,7 @@ namespace TwoNDevice
 
         private JObject Pull(uint id)
         {
+            _pulls++;
             if (!_subscriptions.TryGetValue(id, out Subscription subscription)) return Error(12, "id", "invalid parameter value");
             var events = new JArray(subscription.Queue);
             subscription.Queue.Clear();

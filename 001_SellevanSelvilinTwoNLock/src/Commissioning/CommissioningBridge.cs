@@ -235,16 +235,6 @@ namespace Sellevan.Selvilin.TwoNLock.Commissioning
             // into '?' before Base64 encoding.
             _authHeader = "Basic " + Convert.ToBase64String(
                 Encoding.ASCII.GetBytes((username ?? string.Empty) + ":" + (password ?? string.Empty)));
-
-            // 2N ships self-signed certificates; accept them only for this lock.
-            RemoteCertificateValidationCallback previous = ServicePointManager.ServerCertificateValidationCallback;
-            // The callback is process-wide. Requests to other hosts still fall through to the
-            // callback that was installed before. Each new instance wraps the previous one, so
-            // hosts accepted by earlier instances stay accepted.
-            ServicePointManager.ServerCertificateValidationCallback =
-                (s, c, ch, e) => e == SslPolicyErrors.None
-                                 || IsLockUri((s as HttpWebRequest)?.RequestUri)
-                                 || (previous != null && previous(s, c, ch, e));
         }
 
         /// <summary>Run every probe and build the report.</summary>
@@ -256,8 +246,8 @@ namespace Sellevan.Selvilin.TwoNLock.Commissioning
             {
                 try
                 {
-                    // If setting this throws, the probes rely on the process-wide callback
-                    // installed in the constructor.
+                    // 2N ships self-signed certificates; accept them only for this lock, and only
+                    // on this probe client. If setting this throws, the default check applies.
                     handler.ServerCertificateCustomValidationCallback =
                         (m, c, ch, e) => e == SslPolicyErrors.None || IsLockUri(m.RequestUri);
                 }

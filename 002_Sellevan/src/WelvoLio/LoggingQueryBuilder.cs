@@ -40,7 +40,7 @@ namespace WelvoLio
 
         public static string BuildIdQuery(uint idsession)
         {
-            return string.Format(NonLocalizedStrings.ID_SESSION, idsession);
+            return NonLocalizedStrings.ID_SESSION + idsession;
         }
 
         public static string BuildPagedQuery(uint idsession, uint idrecord)

@@ -140,11 +140,9 @@ namespace Sellevan.TwoNLock.Engine.Troubleshooting
         {
             string caps = p.CardReaderCapable ? "card reader supported" : "no card reader detected";
             string keypad = p.KeypadCapable ? "keypad present" : "no keypad detected";
-            // Pluralises on exactly 1, e.g. 0 gives "0 switches", 2 gives "2 switches". The
-            // summary always claims the event log is available, since it is built the same way
-            // whatever the event-log flag says.
+            // Pluralises on exactly 1, e.g. 0 gives "0 switches", 2 gives "2 switches".
             string summary = p.EnabledSwitchCount + (p.EnabledSwitchCount == 1 ? " switch" : " switches")
-                + "; " + keypad + "; " + caps + "; event log available.";
+                + "; " + keypad + "; " + caps + (p.EventLogAvailable ? "; event log available." : "; event log unavailable.");
 
             // A count of zero or below fails outright and drops the summary, since no strike can
             // be driven.

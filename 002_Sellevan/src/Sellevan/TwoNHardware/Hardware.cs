@@ -58,6 +58,8 @@ namespace Sellevan.TwoNHardware
         private bool _monitorRunning;
         private readonly ILog _log;
         private int _connectionCounter;
+        private readonly Schema _schema;
+        private readonly ushort _port;
 
         public event EventHandler<ConnectionEventArgs> ConnectedEvent
         {
@@ -152,16 +154,17 @@ namespace Sellevan.TwoNHardware
             };
             _connectionLostTimer.Elapsed += ConnectionLostMonitor;
             _connectionLostTimer.Start();
+            _schema = useHttps ? Schema.Https : Schema.Http;
             HttpClientConfiguration configuration2 = new HttpClientConfiguration
             {
                 Address = IPAddress.Parse(configuration.Ip),
-                Schema = (useHttps ? Schema.Https : Schema.Http),
+                Schema = _schema,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.Username, configuration.Password)
             };
             ushort result;
             if (ushort.TryParse(configuration.Port, out result))
-                configuration2.Port = result;
+                configuration2.Port = _port = result;
             _httpClient = new Common.Implementation.HttpClient(configuration2);
             _switchService = new SwitchService(_httpClient, log);
             _directoryService = new DirectoryService(_httpClient, log);
@@ -190,6 +193,7 @@ namespace Sellevan.TwoNHardware
             };
             _httpClient = new Common.Implementation.HttpClient(configuration);
             _switchService = new SwitchService(_httpClient, log);
+            _directoryService = new DirectoryService(_httpClient, log);
             _ioService = new IoService(_httpClient, log);
             _loggingService = new LoggingService(_httpClient, log);
             _phoneCallService = new PhoneCallService(_httpClient, log);
@@ -238,6 +242,8 @@ namespace Sellevan.TwoNHardware
             _httpClient.ClientConfigure((new HttpClientConfiguration
             {
                 Address = configuration.Address,
+                Schema = _schema,
+                Port = _port,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.NetworkCredential.UserName, configuration.NetworkCredential.Password)
             }));
@@ -248,6 +254,8 @@ namespace Sellevan.TwoNHardware
             _httpClient.ClientConfigure((new HttpClientConfiguration
             {
                 Address = IPAddress.Parse(configuration.Ip),
+                Schema = _schema,
+                Port = ushort.TryParse(configuration.Port, out ushort port) ? port : _port,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.Username, configuration.Password)
             }));
@@ -581,16 +589,17 @@ namespace Sellevan.TwoNHardware
             _log.Event(LogEventLevel.Information, StringDecryptor.Decrypt("ws8UNcj74maW8FFXdnt29S9g6pFrTwEw7LyVBxio385dRDoMNNwKaa4SeoYeilL2xZBS3/mq95oEhIe366AwyA=="));
             _monitorToken = new CancellationTokenSource();
             _monitorToken.Token.Register(MonitoringCancelled);
-            Task.Run(LogFetch, _monitorToken.Token);
+            CancellationToken token = _monitorToken.Token;
+            Task.Run(() => LogFetch(token), token);
             _monitorRunning = true;
         }
 
         public void CancelMonitoring()
         {
-            _monitorToken.Cancel();
+            _monitorToken?.Cancel();
         }
 
-        private async Task LogFetch()
+        private async Task LogFetch(CancellationToken token)
         {
             _log.Event(LogEventLevel.Verbose, StringDecryptor.Decrypt("7nAEleC3ayO1yYcho131FEaXknH+9irdOIiEcUOrbvB8xbge80L3eM5jf2KEbrfSF5C1UV5kQ/OOzJ+lsuzJHQ=="));
             try
@@ -643,14 +652,14 @@ namespace Sellevan.TwoNHardware
             }
             finally
             {
-                if (_monitorToken.IsCancellationRequested)
+                if (token.IsCancellationRequested)
                 {
                     _log.Event(LogEventLevel.Verbose, StringDecryptor.Decrypt("RgSVxOaOY9lxDJTJo5BqyXAAiNPmhiOYdhGU1/OLYd8lCJTJ6pZgyiUVlMvvi2HfKw=="));
                 }
                 else
                 {
                     await Task.Delay(2500);
-                    Task.Run(LogFetch);
+                    Task.Run(() => LogFetch(token));
                 }
             }
         }

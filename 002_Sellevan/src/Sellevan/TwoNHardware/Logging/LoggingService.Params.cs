@@ -21,7 +21,7 @@ namespace Sellevan.TwoNHardware.Logging
 
         public async Task<IResponse> Unsubscribe(uint id)
         {
-            var response = await HttpClient.GetAsync(new Uri(LoggingQueryBuilder.BuildPagedQuery(id, 0), UriKind.Relative));
+            var response = await HttpClient.GetAsync(new Uri(LoggingQueryBuilder.BuildIdQuery(id), UriKind.Relative));
 
             var httpResponse = JsonConvert.DeserializeObject<UnsubscribeJson>(response);
 

@@ -112,17 +112,29 @@ public class PhoneCallService : IPhoneCallService, IService
             // Десериализуем
             var callStatusResponse =
                 JsonConvert.DeserializeObject<CallStatusResponseJson>(response);
+            if (!callStatusResponse.Success)
+            {
+                return ResponseParser.ParseEnum(response);
+            }
             var i = 0;
+            IResponse failedHangup = null;
             foreach (var session in callStatusResponse.Result.Sessions)
             {
-                await CallHangup(session.Id, reason).ConfigureAwait(false);
-                i++;
+                IResponse hangupResponse = await CallHangup(session.Id, reason).ConfigureAwait(false);
+                if (hangupResponse.Success)
+                {
+                    i++;
+                }
+                else
+                {
+                    failedHangup = hangupResponse;
+                }
             }
 
 
             if (callStatusResponse.Result.Sessions.Count != i)
             {
-                return ResponseParser.ParseEnum(response);
+                return failedHangup;
             }
 
             IResponse response1 = new Response.CallHangupResponse();

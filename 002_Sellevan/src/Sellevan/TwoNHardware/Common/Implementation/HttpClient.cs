@@ -147,11 +147,15 @@ namespace Sellevan.TwoNHardware.Common.Implementation
         {
             _client?.Dispose();
 
+            // Port 0 leaves the schema's default port.
+            string host = _httpClientConfiguration.Port == 0
+                ? _httpClientConfiguration.Address.ToString()
+                : _httpClientConfiguration.Address + ":" + _httpClientConfiguration.Port;
             _baseAddress = _httpClientConfiguration.Schema == Common.Enums.Schema.Http
                 ? new Uri(string.Format(NonLocalizedStrings.HTTP_HOST_BASE_ADDRESS,
-                    _httpClientConfiguration.Address))
+                    host))
                 : new Uri(string.Format(NonLocalizedStrings.HTTPS_HOST_BASE_ADDRESS,
-                    _httpClientConfiguration.Address));
+                    host));
 
             var httpClientHandler = new HttpClientHandler
             {
