@@ -5,7 +5,7 @@ namespace WelvoLio
 {
     internal sealed class BoolFlag
     {
-        private bool _ver6V2;
+        private bool _value;
 
         public BoolFlag()
         {
@@ -13,12 +13,12 @@ namespace WelvoLio
 
         public bool GetValue()
         {
-            return _ver6V2;
+            return _value;
         }
 
-        public void SetValue(bool ver6V2)
+        public void SetValue(bool value)
         {
-            _ver6V2 = ver6V2;
+            _value = value;
         }
     }
 }

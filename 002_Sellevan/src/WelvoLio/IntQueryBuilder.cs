@@ -32,10 +32,10 @@ namespace WelvoLio
         {
             var uri = NonLocalizedStrings.EMPTY;
             uri = uri + StringDecryptor.Decrypt("OhaMzveBZ4U=") + switchId;
-            uri = uri + NonLocalizedStrings.PORT + action.ToString().ToLower();
+            uri = uri + NonLocalizedStrings.ACTION + action.ToString().ToLower();
             if (parameterString != null)
             {
-                uri = uri + NonLocalizedStrings.EXPIRE + parameterString;
+                uri = uri + NonLocalizedStrings.RESPONSE + parameterString;
             }
 
             return uri;

@@ -12,13 +12,13 @@ namespace WelvoLio
         }
 
         public static string BuildSubscribeQuery(LoggingSubscribeParamInclude include, IEnumerable<LoggingEventName> events,
-            uint timeout, int time)
+            uint duration, int includeTimeOffset)
         {
             var uri = NonLocalizedStrings.EMPTY;
 
             if (include == LoggingSubscribeParamInclude.Time)
             {
-                uri += NonLocalizedStrings.INCLUDE + time;
+                uri += NonLocalizedStrings.INCLUDE + includeTimeOffset;
             }
             else
             {
@@ -27,29 +27,29 @@ namespace WelvoLio
 
             if (events != null)
             {
-                uri = uri + NonLocalizedStrings.EVENTS + string.Join(NonLocalizedStrings.ARG_SEPARATOR, events.Select(each_event => each_event.ToString()));
+                uri = uri + NonLocalizedStrings.EVENTS + string.Join(NonLocalizedStrings.ARG_SEPARATOR, events.Select(eventName => eventName.ToString()));
             }
 
-            if (timeout > 0)
+            if (duration > 0)
             {
-                uri = uri + NonLocalizedStrings.TIMEOUT + timeout;
+                uri = uri + NonLocalizedStrings.DURATION + duration;
             }
 
             return uri;
         }
 
-        public static string BuildIdQuery(uint idsession)
+        public static string BuildIdQuery(uint id)
         {
-            return NonLocalizedStrings.ID_SESSION + idsession;
+            return NonLocalizedStrings.ID_SESSION + id;
         }
 
-        public static string BuildPagedQuery(uint idsession, uint idrecord)
+        public static string BuildPagedQuery(uint id, uint timeout)
         {
             var uri = NonLocalizedStrings.EMPTY;
-            uri = uri + NonLocalizedStrings.ID_SESSION + idsession;
-            if (idrecord > 0)
+            uri = uri + NonLocalizedStrings.ID_SESSION + id;
+            if (timeout > 0)
             {
-                uri = uri + NonLocalizedStrings.ID_RECORD + idrecord;
+                uri = uri + NonLocalizedStrings.TIMEOUT + timeout;
             }
 
             return uri;

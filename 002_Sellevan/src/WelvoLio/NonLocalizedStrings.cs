@@ -6,15 +6,15 @@ namespace WelvoLio
     internal static class NonLocalizedStrings
     {
         internal const string EMPTY = "";
-        internal const string PORT = "&action=";
-        internal const string EXPIRE = "&response=";
-        internal const string USER = "?port=";
+        internal const string ACTION = "&action=";
+        internal const string RESPONSE = "&response=";
+        internal const string PORT = "?port=";
         internal const string INCLUDE = "?include=";
         internal const string EVENTS = "&filter=";
         internal const string ARG_SEPARATOR = ",";
-        internal const string TIMEOUT = "&duration=";
+        internal const string DURATION = "&duration=";
         internal const string ID_SESSION = "?id=";
-        internal const string ID_RECORD = "&timeout=";
+        internal const string TIMEOUT = "&timeout=";
         internal const string HTTP_HOST_BASE_ADDRESS = "http://{0}/api/";
         internal const string HTTPS_HOST_BASE_ADDRESS = "https://{0}/api/";
         internal const string Json_Type = "application/json";

@@ -2,39 +2,39 @@ namespace WelvoLio
 {
     internal sealed class QueryBuilder
     {
-        public static string BuildQuery(string databasename)
+        public static string BuildQuery(string port)
         {
             var uri = NonLocalizedStrings.EMPTY;
 
-            if (!string.IsNullOrEmpty(databasename))
+            if (!string.IsNullOrEmpty(port))
             {
-                uri = uri + NonLocalizedStrings.USER + databasename;
+                uri = uri + NonLocalizedStrings.PORT + port;
             }
 
             return uri;
         }
 
-        internal static string BuildOptionalQuery(string iduser)
+        internal static string BuildOptionalQuery(string port)
         {
             var uri = NonLocalizedStrings.EMPTY;
 
-            if (!string.IsNullOrEmpty(iduser))
+            if (!string.IsNullOrEmpty(port))
             {
-                uri = uri + NonLocalizedStrings.USER + iduser;
+                uri = uri + NonLocalizedStrings.PORT + port;
             }
 
             return uri;
         }
 
-        internal static string BuildIoPortQuery(string phonenumber, Sellevan.TwoNHardware.IO.Common.IoPortAction portAction,
+        internal static string BuildIoPortQuery(string port, Sellevan.TwoNHardware.IO.Common.IoPortAction portAction,
             string parameterString)
         {
             var uri = NonLocalizedStrings.EMPTY;
-            uri = uri + NonLocalizedStrings.USER + phonenumber;
-            uri = uri + NonLocalizedStrings.PORT + portAction.ToString().ToLower();
+            uri = uri + NonLocalizedStrings.PORT + port;
+            uri = uri + NonLocalizedStrings.ACTION + portAction.ToString().ToLower();
             if (!string.IsNullOrEmpty(parameterString))
             {
-                uri = uri + NonLocalizedStrings.EXPIRE + parameterString;
+                uri = uri + NonLocalizedStrings.RESPONSE + parameterString;
             }
 
             return uri;

@@ -13,7 +13,7 @@ namespace WelvoLio
             return result;
         }
 
-        internal static IResponse ParseEnum(string content)
+        internal static IResponse ParseError(string content)
         {
             var responded = JsonConvert.DeserializeObject<ApiResponse>(content);
             return new ErrorResponse(responded.Error.Code, responded.Error.Param, responded.Error.Description);

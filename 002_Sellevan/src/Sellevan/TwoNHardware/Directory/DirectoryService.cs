@@ -63,7 +63,7 @@ namespace Sellevan.TwoNHardware.Directory
                     }
                 }
 
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
 
             }
             catch (Exception err)
@@ -116,7 +116,7 @@ namespace Sellevan.TwoNHardware.Directory
                     }
                 }
 
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
             }
             catch (Exception error)
             {
@@ -175,7 +175,7 @@ namespace Sellevan.TwoNHardware.Directory
                     }
                 }
 
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
             }
             catch (Exception err)
             {
@@ -216,7 +216,7 @@ namespace Sellevan.TwoNHardware.Directory
 
                     if (json == null || !json.Success || json.Result == null)
                     {
-                        return users.Count <= 0 ? ResponseParser.ParseEnum(response) : new DirectoryQueryResponse(users, series);
+                        return users.Count <= 0 ? ResponseParser.ParseError(response) : new DirectoryQueryResponse(users, series);
                     }
 
                     series = json.Result.Series;

@@ -59,7 +59,7 @@ namespace Sellevan.TwoNHardware.IO
                 }
                 else
                 {
-                    return ResponseParser.ParseEnum(httpResponse);
+                    return ResponseParser.ParseError(httpResponse);
                 }
             }
             catch (System.Exception e)
@@ -81,7 +81,7 @@ namespace Sellevan.TwoNHardware.IO
 
             var payload = JsonConvert.DeserializeObject<Switch.Json.SwitchCtrlResponseJson>(result);
 
-            return payload.Success ? new Switch.Response.SwitchCtrlResponse(response) : ResponseParser.ParseEnum(result);
+            return payload.Success ? new Switch.Response.SwitchCtrlResponse(response) : ResponseParser.ParseError(result);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Sellevan.TwoNHardware.Logging
 
             var httpResponse = JsonConvert.DeserializeObject<UnsubscribeJson>(response);
 
-            return httpResponse.Success ? new LoggingSubscribeResponse(id) : ResponseParser.ParseEnum(response);
+            return httpResponse.Success ? new LoggingSubscribeResponse(id) : ResponseParser.ParseError(response);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Sellevan.TwoNHardware.Logging
                 }
                 else
                 {
-                    return ResponseParser.ParseEnum(response);
+                    return ResponseParser.ParseError(response);
                 }
             }
             catch (System.Exception e)
@@ -90,7 +90,7 @@ namespace Sellevan.TwoNHardware.Logging
 
                 if (!httpResponse.Success)
                 {
-                    return ResponseParser.ParseEnum(response);
+                    return ResponseParser.ParseError(response);
                 }
 
                 return new LoggingSubscribeResponse(httpResponse.Result.Id);

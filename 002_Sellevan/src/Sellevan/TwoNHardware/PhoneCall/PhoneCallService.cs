@@ -52,7 +52,7 @@ public class PhoneCallService : IPhoneCallService, IService
 
             if (!callDialResponse.Success)
             {
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
             }
 
             IResponse response1 =
@@ -87,7 +87,7 @@ public class PhoneCallService : IPhoneCallService, IService
 
             if (!callHangupResponse.Success)
             {
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
             }
 
             IResponse response1 = new Response.CallHangupResponse();
@@ -114,7 +114,7 @@ public class PhoneCallService : IPhoneCallService, IService
                 JsonConvert.DeserializeObject<CallStatusResponseJson>(response);
             if (!callStatusResponse.Success)
             {
-                return ResponseParser.ParseEnum(response);
+                return ResponseParser.ParseError(response);
             }
             var i = 0;
             IResponse failedHangup = null;

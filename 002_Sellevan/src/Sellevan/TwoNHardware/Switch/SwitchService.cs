@@ -56,7 +56,7 @@ namespace Sellevan.TwoNHardware.Switch
                     return new SwitchStatusResponse(switches);
                 }
 
-                return WelvoLio.ResponseParser.ParseEnum(response);
+                return WelvoLio.ResponseParser.ParseError(response);
             }
             catch (Exception e)
             {
@@ -79,7 +79,7 @@ namespace Sellevan.TwoNHardware.Switch
 
                 var payload = JsonConvert.DeserializeObject<SwitchCtrlResponseJson>(result);
                 
-                return payload.Success ? new SwitchCtrlResponse(null) : WelvoLio.ResponseParser.ParseEnum(result);
+                return payload.Success ? new SwitchCtrlResponse(null) : WelvoLio.ResponseParser.ParseError(result);
             }
             catch (Exception e)
             {
