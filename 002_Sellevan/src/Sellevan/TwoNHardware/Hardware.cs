@@ -46,14 +46,11 @@ namespace Sellevan.TwoNHardware
         private readonly IHttpClient _httpClient;
         private readonly object _lockObject = new object();
         private bool _connectionValue;
-        private bool _interrogatorValue;
-        private EventHandler<ConnectionEventArgs> _connectedEvent;
-        private EventHandler<LCBoolEventArgs> _sensorEvent;
-        private EventHandler<TwoNMonitorEventArgs> _monitorEvent;
+        private bool _sensorValue;
         private Timer _connectionLostTimer;
         private IEnumerable<LoggingEventName> _monitorRequired;
-        private uint _hardwareId;
-        private bool _hardwareSubscribed;
+        private uint _subscriptionId;
+        private bool _logSubscribed;
         private CancellationTokenSource _monitorToken;
         private bool _monitorRunning;
         private readonly ILog _log;
@@ -61,89 +58,11 @@ namespace Sellevan.TwoNHardware
         private readonly Schema _schema;
         private readonly ushort _port;
 
-        public event EventHandler<ConnectionEventArgs> ConnectedEvent
-        {
-            add
-            {
-                EventHandler<ConnectionEventArgs> eventHandler = _connectedEvent;
-                EventHandler<ConnectionEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<ConnectionEventArgs> value2 = (EventHandler<ConnectionEventArgs>) Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _connectedEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-            remove
-            {
-                EventHandler<ConnectionEventArgs> eventHandler = _connectedEvent;
-                EventHandler<ConnectionEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<ConnectionEventArgs> value2 = (EventHandler<ConnectionEventArgs>) Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _connectedEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler<ConnectionEventArgs> ConnectedEvent;
 
-        public event EventHandler<LCBoolEventArgs> SensorEvent
-        {
-            add
-            {
-                EventHandler<LCBoolEventArgs> eventHandler = _sensorEvent;
-                EventHandler<LCBoolEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<LCBoolEventArgs> value2 = (EventHandler<LCBoolEventArgs>) Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _sensorEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-            remove
-            {
-                EventHandler<LCBoolEventArgs> eventHandler = _sensorEvent;
-                EventHandler<LCBoolEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<LCBoolEventArgs> value2 = (EventHandler<LCBoolEventArgs>) Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _sensorEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler<LCBoolEventArgs> SensorEvent;
 
-        public event EventHandler<TwoNMonitorEventArgs> MonitorUpdate
-        {
-            add
-            {
-                EventHandler<TwoNMonitorEventArgs> eventHandler = _monitorEvent;
-                EventHandler<TwoNMonitorEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<TwoNMonitorEventArgs> value2 = (EventHandler<TwoNMonitorEventArgs>) Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _monitorEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-            remove
-            {
-                EventHandler<TwoNMonitorEventArgs> eventHandler = _monitorEvent;
-                EventHandler<TwoNMonitorEventArgs> eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler<TwoNMonitorEventArgs> value2 = (EventHandler<TwoNMonitorEventArgs>) Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref _monitorEvent, value2, eventHandler2);
-                }
-                while ((object) eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler<TwoNMonitorEventArgs> MonitorUpdate;
 
         public Hardware(HardwareConfiguration configuration, IEnumerable<LoggingEventName> monitorRequired, ILog log, bool useHttps = false)
         {
@@ -155,24 +74,23 @@ namespace Sellevan.TwoNHardware
             _connectionLostTimer.Elapsed += ConnectionLostMonitor;
             _connectionLostTimer.Start();
             _schema = useHttps ? Schema.Https : Schema.Http;
-            HttpClientConfiguration configuration2 = new HttpClientConfiguration
+            HttpClientConfiguration clientConfiguration = new HttpClientConfiguration
             {
                 Address = IPAddress.Parse(configuration.Ip),
                 Schema = _schema,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.Username, configuration.Password)
             };
-            ushort result;
-            if (ushort.TryParse(configuration.Port, out result))
-                configuration2.Port = _port = result;
-            _httpClient = new Common.Implementation.HttpClient(configuration2);
+            if (ushort.TryParse(configuration.Port, out ushort port))
+                clientConfiguration.Port = _port = port;
+            _httpClient = new Common.Implementation.HttpClient(clientConfiguration);
             _switchService = new SwitchService(_httpClient, log);
             _directoryService = new DirectoryService(_httpClient, log);
             _ioService = new IoService(_httpClient, log);
             _loggingService = new LoggingService(_httpClient, log);
             _phoneCallService = new PhoneCallService(_httpClient, log);
             _monitorRequired = monitorRequired;
-            BeginMonitoring(unsubScribe: true);
+            BeginMonitoring(force: true);
         }
 
         public Hardware(ILog log)
@@ -201,14 +119,13 @@ namespace Sellevan.TwoNHardware
 
         public bool SensorStatus
         {
-            get => _interrogatorValue;
+            get => _sensorValue;
             set
             {
-                if (_interrogatorValue == value)
+                if (_sensorValue == value)
                     return;
-                _interrogatorValue = value;
-                EventHandler<LCBoolEventArgs> eventHandler = _sensorEvent;
-                eventHandler?.Invoke(this, (new LCBoolEventArgs(SensorStatus)));
+                _sensorValue = value;
+                SensorEvent?.Invoke(this, new LCBoolEventArgs(SensorStatus));
             }
         }
 
@@ -220,8 +137,7 @@ namespace Sellevan.TwoNHardware
                 if (_connectionValue == value)
                     return;
                 _connectionValue = value;
-                EventHandler<ConnectionEventArgs> eventHandler = _connectedEvent;
-                eventHandler?.Invoke(this, (new ConnectionEventArgs(IsConnected)));
+                ConnectedEvent?.Invoke(this, new ConnectionEventArgs(IsConnected));
             }
         }
 
@@ -239,26 +155,26 @@ namespace Sellevan.TwoNHardware
 
         private void Initialise(HttpClientConfiguration configuration)
         {
-            _httpClient.ClientConfigure((new HttpClientConfiguration
+            _httpClient.ClientConfigure(new HttpClientConfiguration
             {
                 Address = configuration.Address,
                 Schema = _schema,
                 Port = _port,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.NetworkCredential.UserName, configuration.NetworkCredential.Password)
-            }));
+            });
         }
 
         public void SetHardwareConfiguration(HardwareConfiguration configuration)
         {
-            _httpClient.ClientConfigure((new HttpClientConfiguration
+            _httpClient.ClientConfigure(new HttpClientConfiguration
             {
                 Address = IPAddress.Parse(configuration.Ip),
                 Schema = _schema,
                 Port = ushort.TryParse(configuration.Port, out ushort port) ? port : _port,
                 Timeout = 15,
                 NetworkCredential = new NetworkCredential(configuration.Username, configuration.Password)
-            }));
+            });
         }
 
         private void ConnectionLostMonitor(object sender, ElapsedEventArgs elapsedEventArgs)
@@ -277,17 +193,9 @@ namespace Sellevan.TwoNHardware
                     {
                         if (ioPortStatusEntity.Name == StringDecryptor.Decrypt("jByIxfWFJ5FzCg=="))
                         {
-                            object lockObject = _lockObject;
-                            bool lockTaken = false;
-                            try
+                            lock (_lockObject)
                             {
-                                Monitor.Enter(lockObject, ref lockTaken);
                                 _connectionCounter = 0;
-                            }
-                            finally
-                            {
-                                if (lockTaken)
-                                    Monitor.Exit(lockObject);
                             }
 
                             SensorStatus = ioPortStatusEntity.State;
@@ -300,17 +208,9 @@ namespace Sellevan.TwoNHardware
             }
             finally
             {
-                object lockObject = _lockObject;
-                bool lockTaken = false;
-                try
+                lock (_lockObject)
                 {
-                    Monitor.Enter(lockObject, ref lockTaken);
                     Interlocked.Increment(ref _connectionCounter);
-                }
-                finally
-                {
-                    if (lockTaken)
-                        Monitor.Exit(lockObject);
                 }
             }
         }
@@ -416,7 +316,7 @@ namespace Sellevan.TwoNHardware
             return null;
         }
 
-        public async Task<DirectoryStatusResponse> CreateUser(UserDirectoryEntry thenewUser)
+        public async Task<DirectoryStatusResponse> CreateUser(UserDirectoryEntry newUser)
         {
             try
             {
@@ -425,9 +325,7 @@ namespace Sellevan.TwoNHardware
                     throw new NullReferenceException(StringDecryptor.Decrypt("yNdrxYM5jE0KlUbKkEp7lFu3U212Xxjg/yLLZa2fqm366amwEQ6om8B+gK/BL/S2H9wA/Y8HVKSSacA="));
                 }
 
-                List<UserDirectoryEntry> users = new List<UserDirectoryEntry>();
-                users.Add(thenewUser);
-                IResponse createResponse = _directoryService.Create(users);
+                IResponse createResponse = _directoryService.Create(new List<UserDirectoryEntry> { newUser });
                 if (createResponse != null)
                 {
                     return (DirectoryStatusResponse) createResponse;
@@ -450,7 +348,7 @@ namespace Sellevan.TwoNHardware
                     throw new NullReferenceException(StringDecryptor.Decrypt("yNdrxYM5jE0KlUbKkEp7lFu3U212Xxjg/yLLZa2fqm366amwEQ6om8B+gK/BL/S2H9wA/Y8HVKSSacA="));
                 }
 
-                if ((_directoryService.Query()) is DirectoryQueryResponse queryResponse)
+                if (_directoryService.Query() is DirectoryQueryResponse queryResponse)
                 {
                     return queryResponse;
                 }
@@ -529,8 +427,7 @@ namespace Sellevan.TwoNHardware
                     throw new NullReferenceException(StringDecryptor.Decrypt("yNdrxYM5jE0KlUbKkEp7lFu3U212Xxjg/yLLZa2fqm366amwEQ6om8B+gK/BL/S2H9wA/Y8HVKSSacA="));
                 }
 
-                IResponse subscribeResponse = await _loggingService.Subscribe(LoggingSubscribeParamInclude.New, filter);
-                return subscribeResponse;
+                return await _loggingService.Subscribe(LoggingSubscribeParamInclude.New, filter);
             }
             catch (Exception e)
             {
@@ -575,12 +472,12 @@ namespace Sellevan.TwoNHardware
 
         public void BeginMonitoring()
         {
-            BeginMonitoring(unsubScribe: false);
+            BeginMonitoring(force: false);
         }
 
-        private void BeginMonitoring(bool unsubScribe)
+        private void BeginMonitoring(bool force)
         {
-            if (_monitorRunning && !unsubScribe)
+            if (_monitorRunning && !force)
             {
                 _log.Event(LogEventLevel.Information, StringDecryptor.Decrypt("khWE5i4r0sZtVZE0qX9mtAYB6c1KRXOi+4Es+q4EjrSre+9xh7jfIfWpXV6NkG1YE3w=="));
                 return;
@@ -606,43 +503,43 @@ namespace Sellevan.TwoNHardware
             {
                 try
                 {
-                    if (!_hardwareSubscribed)
+                    if (!_logSubscribed)
                     {
                         IResponse response = await SubscribeLog(_monitorRequired);
                         if (response != null && response.Success && response is LoggingSubscribeResponse loggingSubscribeResponse)
                         {
-                            _hardwareId = loggingSubscribeResponse.Id;
-                            _hardwareSubscribed = true;
-                            _log.Event(LogEventLevel.Debug, StringDecryptor.Decrypt("khWE5i4ros49cYLdlHNT2EcARkr/puBGLgAPPSsmqpb7RdkKITUOXgO5ekQ=") + _hardwareId.ToString() + StringDecryptor.Decrypt("Kw=="));
+                            _subscriptionId = loggingSubscribeResponse.Id;
+                            _logSubscribed = true;
+                            _log.Event(LogEventLevel.Debug, StringDecryptor.Decrypt("khWE5i4ros49cYLdlHNT2EcARkr/puBGLgAPPSsmqpb7RdkKITUOXgO5ekQ=") + _subscriptionId.ToString() + StringDecryptor.Decrypt("Kw=="));
                         }
                         else
                         {
-                            _hardwareId = 0u;
-                            _hardwareSubscribed = false;
+                            _subscriptionId = 0u;
+                            _logSubscribed = false;
                             _log.Event(LogEventLevel.Information, StringDecryptor.Decrypt("kAqiwOi2gZOEEcyZ5Ft/jDhJx/H3px9AuJTVoWlizbg="));
                             return;
                         }
                     }
 
-                    IResponse pullResponse = await PullLog(_hardwareId);
+                    IResponse pullResponse = await PullLog(_subscriptionId);
                     if (pullResponse != null && pullResponse.Success && pullResponse is LoggingPullResponse loggingPullResponse)
                         foreach (LoggingEventEntity item in loggingPullResponse.Events)
-                            _monitorEvent?.Invoke(this, (new TwoNMonitorEventArgs
+                            MonitorUpdate?.Invoke(this, new TwoNMonitorEventArgs
                             {
                                 Id = item.Id.ToString(),
                                 Data = item.Params
-                            }));
+                            });
                     else
                     {
-                        _log.Event(LogEventLevel.Information, StringDecryptor.Decrypt("kAqiwOi2gZOEEcyZ5Ft/jDhJx/H3n/VBoIWlkqI9YbQFC3dCfvEfb+zpIdxSIZKa+sYas+VP+G4=") + _hardwareId.ToString() + StringDecryptor.Decrypt("JRGUh/GHIstwB4jE8Ytt3Ss="));
-                        _hardwareId = 0u;
-                        _hardwareSubscribed = false;
+                        _log.Event(LogEventLevel.Information, StringDecryptor.Decrypt("kAqiwOi2gZOEEcyZ5Ft/jDhJx/H3n/VBoIWlkqI9YbQFC3dCfvEfb+zpIdxSIZKa+sYas+VP+G4=") + _subscriptionId.ToString() + StringDecryptor.Decrypt("JRGUh/GHIstwB4jE8Ytt3Ss="));
+                        _subscriptionId = 0u;
+                        _logSubscribed = false;
                     }
                 }
                 catch (Exception e)
                 {
-                    _hardwareId = 0u;
-                    _hardwareSubscribed = false;
+                    _subscriptionId = 0u;
+                    _logSubscribed = false;
                     _log.Exception(e, StringDecryptor.Decrypt("SAqVzveNfQ=="));
                     for (Exception innerException = e.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
