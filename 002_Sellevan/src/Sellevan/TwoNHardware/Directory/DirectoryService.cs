@@ -53,13 +53,11 @@ namespace Sellevan.TwoNHardware.Directory
                         Console.WriteLine(StringDecryptor.Decrypt(""));
                         errors.ForEach(Console.WriteLine);
 
-                        var dirResponse = new DirectoryStatusResponse(json.Result, errors);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result, errors);
                     }
                     else
                     {
-                        var dirResponse = new DirectoryStatusResponse(json.Result);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result);
                     }
                 }
 
@@ -106,13 +104,11 @@ namespace Sellevan.TwoNHardware.Directory
                             _log.Event(LogEventLevel.Error, err);
                         }
 
-                        var dirResponse = new DirectoryStatusResponse(json.Result, errors);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result, errors);
                     }
                     else
                     {
-                        var dirResponse = new DirectoryStatusResponse(json.Result);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result);
                     }
                 }
 
@@ -165,13 +161,11 @@ namespace Sellevan.TwoNHardware.Directory
                             _log.Event(LogEventLevel.Error, err);
                         }
 
-                        var dirResponse = new DirectoryStatusResponse(json.Result, errors);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result, errors);
                     }
                     else
                     {
-                        var dirResponse = new DirectoryStatusResponse(json.Result);
-                        return dirResponse;
+                        return new DirectoryStatusResponse(json.Result);
                     }
                 }
 

@@ -55,9 +55,7 @@ public class PhoneCallService : IPhoneCallService, IService
                 return ResponseParser.ParseError(response);
             }
 
-            IResponse response1 =
-                new Response.CallDialResponse(session: callDialResponse.Result.Session);
-            return response1;
+            return new Response.CallDialResponse(session: callDialResponse.Result.Session);
         }
         catch (Exception e)
         {
@@ -90,8 +88,7 @@ public class PhoneCallService : IPhoneCallService, IService
                 return ResponseParser.ParseError(response);
             }
 
-            IResponse response1 = new Response.CallHangupResponse();
-            return response1;
+            return new Response.CallHangupResponse();
         }
         catch (Exception e)
         {
@@ -137,8 +134,7 @@ public class PhoneCallService : IPhoneCallService, IService
                 return failedHangup;
             }
 
-            IResponse response1 = new Response.CallHangupResponse();
-            return response1;
+            return new Response.CallHangupResponse();
         }
         catch (Exception e)
         {
