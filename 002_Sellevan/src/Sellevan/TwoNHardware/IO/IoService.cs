@@ -8,7 +8,6 @@ using Sellevan.TwoNHardware.Common.Interfaces;
 using Sellevan.TwoNHardware.IO.Common;
 using Sellevan.TwoNHardware.IO.Interface;
 using Sellevan.TwoNHardware.IO.Json;
-using Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson;
 using Sellevan.TwoNHardware.IO.Response;
 using Sellevan.TwoNHardware.IO.Response.Entity;
 using Newtonsoft.Json;

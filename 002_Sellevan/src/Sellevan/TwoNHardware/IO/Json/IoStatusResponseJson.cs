@@ -1,4 +1,3 @@
-using Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson;
 using Newtonsoft.Json;
 
 namespace Sellevan.TwoNHardware.IO.Json

@@ -5,6 +5,6 @@ namespace Sellevan.TwoNHardware.Switch.Json;
 internal class SwitchStatusResponseJson
 {
     public bool Success { get; set; }
-    public Json.Result Result { get; set; }
+    public Result Result { get; set; }
         
 }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson
+namespace Sellevan.TwoNHardware.IO.Json
 {
     internal class Result
     {

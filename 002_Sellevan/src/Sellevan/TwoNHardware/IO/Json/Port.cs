@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Sellevan.TwoNHardware.IO.Json.Json.IoStatusResponseJson
+namespace Sellevan.TwoNHardware.IO.Json
 {
     internal class Port
     {

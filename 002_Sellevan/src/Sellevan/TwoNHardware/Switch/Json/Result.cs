@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace Sellevan.TwoNHardware.Switch.Json.Json;
+namespace Sellevan.TwoNHardware.Switch.Json;
 
 internal class Result
 {
