@@ -782,7 +782,7 @@ namespace Sellevan.Selvilin.TwoNLock
             for (int i = -1; i <= 7; i++)
             {
                 DateTime day = nowLocal.Date.AddDays(i);
-                if (!weekly.ActiveDays.Contains((DayOfWeek)day.DayOfWeek))
+                if (!weekly.ActiveDays.Contains(day.DayOfWeek))
                 {
                     continue;
                 }
@@ -791,7 +791,7 @@ namespace Sellevan.Selvilin.TwoNLock
                 // window rather than an empty one.
                 if (stop <= weekly.StartTimeInMinutes)
                 {
-                    stop += 24L * 60L; // wraps past midnight
+                    stop += MinutesPerDay; // wraps past midnight
                 }
                 DateTime s = day.AddMinutes(weekly.StartTimeInMinutes);
                 DateTime e = day.AddMinutes(stop);

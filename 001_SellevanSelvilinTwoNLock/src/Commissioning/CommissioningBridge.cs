@@ -119,7 +119,7 @@ namespace Sellevan.Selvilin.TwoNLock.Commissioning
             return new WeeklyWindow(
                 weekly.ActiveDays == null
                     ? new List<System.DayOfWeek>()
-                    : weekly.ActiveDays.Select(d => (System.DayOfWeek)d).ToList(),
+                    : weekly.ActiveDays.ToList(),
                 weekly.StartTimeInMinutes,
                 weekly.StopTimeInMinutes);
         }

@@ -138,11 +138,11 @@ namespace Sellevan.TwoNLock.Engine.Troubleshooting
 
         private static CheckResult BuildCapabilities(ProbeResults p)
         {
-            string caps = p.CardReaderCapable ? "card reader supported" : "no card reader detected";
+            string cardReader = p.CardReaderCapable ? "card reader supported" : "no card reader detected";
             string keypad = p.KeypadCapable ? "keypad present" : "no keypad detected";
             // Pluralises on exactly 1, e.g. 0 gives "0 switches", 2 gives "2 switches".
             string summary = p.EnabledSwitchCount + (p.EnabledSwitchCount == 1 ? " switch" : " switches")
-                + "; " + keypad + "; " + caps + (p.EventLogAvailable ? "; event log available." : "; event log unavailable.");
+                + "; " + keypad + "; " + cardReader + (p.EventLogAvailable ? "; event log available." : "; event log unavailable.");
 
             // A count of zero or below fails outright and drops the summary, since no strike can
             // be driven.
